@@ -22,7 +22,7 @@ namespace TelloUnicornHybridBlackSpeller
                     Console.WriteLine("Item '{0}' received.", it.Name);
 
                     /* wird weitergeleitet an Unicron */
-                    UdpClient sender = new UdpClient();
+                    using UdpClient sender = new UdpClient();
                     byte[] buffer = Encoding.ASCII.GetBytes(it.Name);
                     try
                     {
@@ -51,6 +51,7 @@ namespace TelloUnicornHybridBlackSpeller
                 byte[] recData = server.Receive(ref ipEndPoint);
                 MemoryStream ms = new MemoryStream(recData);
                 BinaryFormatter br = new BinaryFormatter();
+                br.Binder = new BoardItemBinder();
                 ms.Position = 0;
                 receivedItem = (Intendix.Board.BoardItem)br.Deserialize(ms);
             }
@@ -89,5 +90,16 @@ namespace TelloUnicornHybridBlackSpeller
             return receivedItem;
         }
 
+    }
+
+    // Lets the formatter build a BoardItem and no other type from the received bytes.
+    class BoardItemBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            if (typeName != typeof(Intendix.Board.BoardItem).FullName)
+                throw new SerializationException(String.Format("Type '{0}' is not a BoardItem.", typeName));
+            return typeof(Intendix.Board.BoardItem);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
@@ -11,6 +12,13 @@ using Xunit;
 
 public class RelayTests
 {
+    [System.Serializable]
+    class NotABoardItem
+    {
+        public static bool Built;
+        [OnDeserialized] void Done(StreamingContext context) { Built = true; }
+    }
+
     static byte[] Serialize(object o)
     {
         MemoryStream ms = new MemoryStream();
@@ -39,8 +47,9 @@ public class RelayTests
     [Fact]
     public void ReceiveItemReturnsNullOnBadDataOrPort()
     {
-        foreach (byte[] data in new[] { new byte[] { 1, 2, 3 }, Serialize("LEFT") })
+        foreach (byte[] data in new[] { new byte[] { 1, 2, 3 }, Serialize("LEFT"), Serialize(new NotABoardItem()) })
             Assert.Null(SendUntil(Task.Run(() => Program.ReceiveItem(IPAddress.Loopback, 1001)), data, 1001));
+        Assert.False(NotABoardItem.Built);
         Assert.Null(Program.ReceiveItem(IPAddress.Loopback, 70000));
     }
 }
