@@ -16,14 +16,14 @@ namespace TelloUnicornHybridBlackSpeller
             int portNumber = 1000;
             while (true)
             {
-                Intendix.Board.BoardItem it = ReceiveItem(ipAddress, portNumber);
-                if (it != null)
+                Intendix.Board.BoardItem item = ReceiveItem(ipAddress, portNumber);
+                if (item != null)
                 {
-                    Console.WriteLine("Item '{0}' received.", it.Name);
+                    Console.WriteLine("Item '{0}' received.", item.Name);
 
                     /* wird weitergeleitet an Unicron */
                     using UdpClient sender = new UdpClient();
-                    byte[] buffer = Encoding.ASCII.GetBytes(it.Name);
+                    byte[] buffer = Encoding.ASCII.GetBytes(item.Name);
                     try
                     {
                         Console.WriteLine("Forwarding message to 127.0.0.1:2000");
@@ -50,10 +50,10 @@ namespace TelloUnicornHybridBlackSpeller
                 //The serialized item is wrapped in a MemoryStream.
                 byte[] recData = server.Receive(ref ipEndPoint);
                 MemoryStream ms = new MemoryStream(recData);
-                BinaryFormatter br = new BinaryFormatter();
-                br.Binder = new BoardItemBinder();
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new BoardItemBinder();
                 ms.Position = 0;
-                receivedItem = (Intendix.Board.BoardItem)br.Deserialize(ms);
+                receivedItem = (Intendix.Board.BoardItem)formatter.Deserialize(ms);
             }
             catch (InvalidCastException ice)
             {
